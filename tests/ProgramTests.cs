@@ -8,7 +8,7 @@ namespace nubin2c {
 
     public class ProgramTests {
 
-        // Starts the built nubin2c.dll as users run it, in a new temp folder, and returns what it printed.
+        // Starts the built nubin2c.dll as users run it, in the given folder, and returns what it printed.
         static string run(string folder, params string[] args) {
             ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "nubin2c.dll"));
