@@ -20,9 +20,9 @@ namespace nubin2c {
             }
             else if (File.Exists(input_file_name)) { 
 
-                FileStream file = File.Open(input_file_name, FileMode.Open, FileAccess.Read, FileShare.None);
+                using FileStream file = File.Open(input_file_name, FileMode.Open, FileAccess.Read, FileShare.None);
                 // FileMode.Create truncates an existing output file.
-                FileStream target = File.Open(output_file_name, FileMode.Create, FileAccess.Write, FileShare.None);
+                using FileStream target = File.Open(output_file_name, FileMode.Create, FileAccess.Write, FileShare.None);
 
                 FileInfo inputInfo = new FileInfo(input_file_name);
                 FileInfo targetInfo = new FileInfo(output_file_name);
