@@ -95,11 +95,11 @@ namespace nubin2c {
             }
         }
         public static bool parse_command_line(string[] args, ref string output_file_name, ref string input_file_name) {
-            // The option bit marks that -o was seen and the output bit marks that the input name
+            // The option bit marks that -o was seen and the input bit marks that the input name
             // was seen; both must be set.
             uint flag_option = (1 << 1);
-            uint flag_output = (1 << 0);
-            uint flag_required = flag_option | flag_output;
+            uint flag_input = (1 << 0);
+            uint flag_required = flag_option | flag_input;
             uint flag_found = 0;
 
             bool valid_command;
@@ -125,9 +125,9 @@ namespace nubin2c {
                         default:
                             // Only one input name is accepted; any further argument that is not -o
                             // fails.
-                            if ((flag_found & flag_output) == 0) {
+                            if ((flag_found & flag_input) == 0) {
                                 input_file_name = args[i];
-                                flag_found |= flag_output;
+                                flag_found |= flag_input;
                             }
                             else
                                 valid_command = false;
