@@ -53,14 +53,13 @@ namespace nubin2c {
                 bytestring = encoding.GetBytes(timestring);
                 target.Write(bytestring, 0, bytestring.Length);
 
-                int c;
                 byte[] readByte;
                 // An empty input writes no elements, leaving an array declared with size 0.
                 for (int i = 0; i < inputInfo.Length; i++) {
                     // A fresh one-byte buffer each pass; if Read returns nothing, the zero byte
                     // stays and is written as 0x00.
                     readByte = encoding.GetBytes("\0");
-                    c = file.Read(readByte, 0, 1);
+                    _ = file.Read(readByte, 0, 1);
                     // BitConverter gives two uppercase hex digits for one byte, e.g. 10 becomes
                     // "0A", written as 0x0A.
                     timestring = BitConverter.ToString(readByte);
